@@ -140,9 +140,6 @@ namespace UnityEngine
             copy.transform.SetParent(parent, false);
             foreach (Transform child in source.transform)
                 CloneTree(child.gameObject, copy.transform);
-
-            foreach (MonoBehaviour behaviour in copy.GetComponents<MonoBehaviour>())
-                behaviour.Send("Awake");
             return copy;
         }
 
