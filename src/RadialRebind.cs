@@ -480,7 +480,7 @@ public class RadialRebind : BaseUnityPlugin
         if (component == null)
             return;
 
-        PropertyInfo prop = ((object)component).GetType().GetProperty(propertyName, BindingFlags.Instance | BindingFlags.Public);
+        PropertyInfo prop = component.GetType().GetProperty(propertyName, BindingFlags.Instance | BindingFlags.Public);
         if (prop == null || !prop.CanRead || !prop.CanWrite)
             return;
 
@@ -519,7 +519,7 @@ public class RadialRebind : BaseUnityPlugin
             if (component == null)
                 continue;
 
-            PropertyInfo textProp = ((object)component).GetType().GetProperty("text", BindingFlags.Instance | BindingFlags.Public);
+            PropertyInfo textProp = component.GetType().GetProperty("text", BindingFlags.Instance | BindingFlags.Public);
             if (textProp == null || textProp.PropertyType != typeof(string) || !textProp.CanRead)
                 continue;
 
@@ -861,7 +861,7 @@ public class RadialRebind : BaseUnityPlugin
             if (component == null)
                 continue;
 
-            PropertyInfo textProp = ((object)component).GetType().GetProperty(
+            PropertyInfo textProp = component.GetType().GetProperty(
                 "text",
                 BindingFlags.Instance | BindingFlags.Public
             );
@@ -946,7 +946,7 @@ public class RadialRebind : BaseUnityPlugin
             if (component == null)
                 continue;
 
-            PropertyInfo prop = ((object)component).GetType().GetProperty(
+            PropertyInfo prop = component.GetType().GetProperty(
                 propertyName,
                 BindingFlags.Instance | BindingFlags.Public
             );
@@ -965,7 +965,7 @@ public class RadialRebind : BaseUnityPlugin
 
         try
         {
-            PropertyInfo onClickProp = ((object)button).GetType().GetProperty(
+            PropertyInfo onClickProp = button.GetType().GetProperty(
                 "onClick",
                 BindingFlags.Instance | BindingFlags.Public
             );
@@ -995,7 +995,7 @@ public class RadialRebind : BaseUnityPlugin
         if (button == null || callback == null)
             return;
 
-        PropertyInfo onClickProp = ((object)button).GetType().GetProperty(
+        PropertyInfo onClickProp = button.GetType().GetProperty(
             "onClick",
             BindingFlags.Instance | BindingFlags.Public
         );
@@ -1031,7 +1031,7 @@ public class RadialRebind : BaseUnityPlugin
         if (component == null)
             return;
 
-        PropertyInfo prop = ((object)component).GetType().GetProperty(
+        PropertyInfo prop = component.GetType().GetProperty(
             propertyName,
             BindingFlags.Instance | BindingFlags.Public
         );
@@ -1056,12 +1056,12 @@ public class RadialRebind : BaseUnityPlugin
         if (source == null || target == null)
             return;
 
-        PropertyInfo sourceProp = ((object)source).GetType().GetProperty(
+        PropertyInfo sourceProp = source.GetType().GetProperty(
             propertyName,
             BindingFlags.Instance | BindingFlags.Public
         );
 
-        PropertyInfo targetProp = ((object)target).GetType().GetProperty(
+        PropertyInfo targetProp = target.GetType().GetProperty(
             propertyName,
             BindingFlags.Instance | BindingFlags.Public
         );
