@@ -353,8 +353,7 @@ public class RadialRebind : BaseUnityPlugin
         if (list == null)
             return;
 
-        Transform sizeLabelTransform = list.Find("Radial Size");
-        var sizeLabel = sizeLabelTransform as RectTransform;
+        RectTransform sizeLabel = list.Find("Radial Size") as RectTransform;
         if (sizeLabel == null)
             return;
 
@@ -371,14 +370,12 @@ public class RadialRebind : BaseUnityPlugin
         // The button width is taken in world units (rect width times lossy scale) so it can be
         // added to world-space X. For example, a 100-unit wide button at scale 0.8 gives 80.
         float buttonWidth = button.rect.width * button.lossyScale.x;
-        Vector3 worldPosition = new Vector3(
+        // Only position is written. Pivot and size stay as copied from the Flick row's button.
+        button.position = new Vector3(
             leftColumnX + buttonWidth,
             rowCenterY,
             button.position.z
         );
-
-        // Only position is written. Pivot and size stay as copied from the Flick row's button.
-        button.position = worldPosition;
     }
 
     private void CopyRowGeometry(RectTransform source, RectTransform target)
@@ -407,11 +404,8 @@ public class RadialRebind : BaseUnityPlugin
                 targetButtonRect.localScale = sourceButtonRect.localScale;
             }
 
-            Transform sourceButtonLabel = sourceButton.Find("Label");
-            Transform targetButtonLabel = targetButton.Find("Label");
-
-            var sourceButtonLabelRect = sourceButtonLabel as RectTransform;
-            var targetButtonLabelRect = targetButtonLabel as RectTransform;
+            RectTransform sourceButtonLabelRect = sourceButton.Find("Label") as RectTransform;
+            RectTransform targetButtonLabelRect = targetButton.Find("Label") as RectTransform;
 
             if (sourceButtonLabelRect != null && targetButtonLabelRect != null)
             {
@@ -424,11 +418,8 @@ public class RadialRebind : BaseUnityPlugin
             }
         }
 
-        Transform sourceLabel = source.Find("Label");
-        Transform targetLabel = target.Find("Label");
-
-        var sourceLabelRect = sourceLabel as RectTransform;
-        var targetLabelRect = targetLabel as RectTransform;
+        RectTransform sourceLabelRect = source.Find("Label") as RectTransform;
+        RectTransform targetLabelRect = target.Find("Label") as RectTransform;
 
         if (sourceLabelRect != null && targetLabelRect != null)
         {
@@ -525,8 +516,7 @@ public class RadialRebind : BaseUnityPlugin
 
             try
             {
-                object value = textProp.GetValue(component, null);
-                string text = value as string;
+                string text = textProp.GetValue(component, null) as string;
 
                 // The match is a case-insensitive substring test, so any text that contains the
                 // phrase counts, and the first hit in depth-first order wins.
@@ -575,8 +565,7 @@ public class RadialRebind : BaseUnityPlugin
 
             // Localization.GetBoundKeyString is found by reflection and called with the action
             // name and true. A null or empty result leaves the shown text unchanged.
-            object rawValue = getBoundKeyString.Invoke(localizationInstance, new object[] { ActionName, true });
-            string value = rawValue as string;
+            string value = getBoundKeyString.Invoke(localizationInstance, new object[] { ActionName, true }) as string;
 
             if (string.IsNullOrEmpty(value))
                 return;
@@ -874,8 +863,7 @@ public class RadialRebind : BaseUnityPlugin
 
             try
             {
-                object value = textProp.GetValue(component, null);
-                string text = value as string;
+                string text = textProp.GetValue(component, null) as string;
 
                 if (
                     text != null
