@@ -370,6 +370,7 @@ public class RadialRebind : BaseUnityPlugin
         // The button width is taken in world units (rect width times lossy scale) so it can be
         // added to world-space X. For example, a 100-unit wide button at scale 0.8 gives 80.
         float buttonWidth = button.rect.width * button.lossyScale.x;
+
         // Only position is written. Pivot and size stay as copied from the Flick row's button.
         button.position = new Vector3(
             leftColumnX + buttonWidth,
